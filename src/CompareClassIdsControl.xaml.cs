@@ -904,7 +904,7 @@ namespace Interrogator
                     }
                 }
             }
-            if (i == CompareToItem.File)
+            if (i == CompareToItem.Platform)
             {
                 ClassIdDataBase classIdDataBase = new ClassIdDataBase(s);
                 // Compare logic.
