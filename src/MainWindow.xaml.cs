@@ -929,14 +929,11 @@ namespace Interrogator
         /// </summary>
         private void ShowDifferencesOnly_Clicked(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (this._showDiffsOnlyMenuItem.IsChecked)
-            {
-                this._compareClassIdsControl._differencesOnly = false;
-            }
-            else
-            {
-                this._compareClassIdsControl._differencesOnly = true;
-            }
+            // Does what the Show Differences Only button does, where the classes grid can show
+            // differences: toggles the filter, refreshes the grid and its count. The check mark,
+            // already toggled by the click, then follows the filter.
+            CompareClassIdsControl.ShowDifferencesOnly.Execute(null, this._compareClassIdsControl);
+            this._showDiffsOnlyMenuItem.IsChecked = this._compareClassIdsControl._differencesOnly;
         }
 
         /// <summary>
