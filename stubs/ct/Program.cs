@@ -52,11 +52,12 @@ namespace ToolsetStandIn
             string[] lines = File.ReadAllLines(iniPath, Encoding.Default);
             List<string> classIds = new List<string>();
             string section = null;
-            foreach (string line in lines.Select(l => l.Trim()))
+            foreach (string line in lines)
             {
-                if (line.StartsWith("[") && line.EndsWith("]"))
+                string name = SectionName(line);
+                if (name != null)
                 {
-                    section = line.Substring(1, line.Length - 2);
+                    section = name;
                 }
                 else if (String.Equals(section, "classes", StringComparison.OrdinalIgnoreCase) && line.Contains("="))
                 {
@@ -80,10 +81,10 @@ namespace ToolsetStandIn
             bool keep = true;
             foreach (string line in lines)
             {
-                string trimmed = line.Trim();
-                if (trimmed.StartsWith("[") && trimmed.EndsWith("]"))
+                string name = SectionName(line);
+                if (name != null)
                 {
-                    keep = !results.ContainsKey(trimmed.Substring(1, trimmed.Length - 2));
+                    keep = !results.ContainsKey(name);
                 }
                 if (keep)
                 {
@@ -96,6 +97,15 @@ namespace ToolsetStandIn
                 output.AddRange(result.Value);
             }
             File.WriteAllLines(iniPath, output, Encoding.Default);
+        }
+
+        /// <summary>
+        /// The name of the ini section that the line opens, or null.
+        /// </summary>
+        private static string SectionName(string line)
+        {
+            string trimmed = line.Trim();
+            return trimmed.StartsWith("[") && trimmed.EndsWith("]") ? trimmed.Substring(1, trimmed.Length - 2) : null;
         }
     }
 }
