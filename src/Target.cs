@@ -147,6 +147,8 @@ namespace Interrogator
         {
             bool returnValue = false;
             UInt32 gatewayHandle = 0;
+            // Only what the device holds now counts, not entries left from an earlier readout.
+            ClearInterrogationData();
             ConnectAL.Interop.CalFunctions.EstablishConnection(TargetHandle);
             ConnectAL.Interop.CalFunctions.GetGatewayHandle(TargetHandle, ref gatewayHandle);
             GetSettingsSubTree(gatewayHandle, "/InterrogatorNew/Audio/");
@@ -193,17 +195,17 @@ namespace Interrogator
                 ctProcess.StartInfo.CreateNoWindow = true;
 
                 ctProcess.Start();
-                // Both streams are read only after exit, so a child that fills a pipe buffer would
-                // never exit.
-                ctProcess.WaitForExit();
+                // Stderr is read on another thread while stdout is read here, so a child that
+                // fills either pipe is never left waiting.
+                System.Threading.Tasks.Task<string> errorRead = ctProcess.StandardError.ReadToEndAsync();
 
                 StreamReader reader = ctProcess.StandardOutput;
                 output = reader.ReadToEnd();
 
-                reader = ctProcess.StandardError;
                 // Output is replaced by stderr, so success means stderr was empty, whatever stdout
                 // held.
-                output = reader.ReadToEnd();
+                output = errorRead.Result;
+                ctProcess.WaitForExit();
 
                 if (string.IsNullOrEmpty(output))
                 { 
@@ -250,6 +252,8 @@ namespace Interrogator
         {
             bool readOutputFile = true;
             alreadyInterrogatedData = false;
+            // A marker from an earlier run is not handed on with this one.
+            t_output = "";
             Target target;
 
             if (m_pMain._targets.ContainsKey(Name))
@@ -455,8 +459,12 @@ namespace Interrogator
                     // Waits up to 300000 ms, which is 5 minutes.
                     bool exitArg = ctProcess.WaitForExit(300000);
 
-                    // ExitCode is read even when the wait timed out and the process is still
-                    // running; reading it then throws, and that exception is caught below.
+                    // A run still going at the time limit is stopped, so its exit code can be read.
+                    if (exitArg == false)
+                    {
+                        ctProcess.Kill();
+                        ctProcess.WaitForExit();
+                    }
                     if ((ctProcess.ExitCode != 0) || (exitArg == false))
                     {
                         retValue = false;
@@ -470,9 +478,10 @@ namespace Interrogator
                         {
                             message = "Class Interrogation did not complete successfully, timeout reached.";
                         }
-                        // Any failure other than exit code -1 switches the progress UI to partial
-                        // results and sets the "partialresults" marker.
-                        if (ctProcess.ExitCode != -1)
+                        // A timeout or any failure other than exit code -1 (a cancelled run)
+                        // switches the progress UI to partial results and sets the "partialresults"
+                        // marker.
+                        if ((ctProcess.ExitCode != -1) || (exitArg == false))
                         {
                             m_pMain._compareClassIdsControl._progressMessage = "Loading Partial Results...";
                             m_pMain._compareClassIdsControl.worker.m_bCancelEnabled = false;
@@ -524,7 +533,9 @@ namespace Interrogator
             ctProcess.OutputDataReceived += new DataReceivedEventHandler(ctProcess_OutputDataReceived);
             ctProcess.ErrorDataReceived += new DataReceivedEventHandler(ctProcess_ErrorDataReceived);
 
-            ctProcess.Start();          
+            ctProcess.Start();
+            ctProcess.BeginOutputReadLine();
+            ctProcess.BeginErrorReadLine();
         }
 
         void ctProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
@@ -635,7 +646,7 @@ namespace Interrogator
             }
             catch (NullReferenceException)
             {
-                string message = "Unable to find UtilityConsole tool: " + utilProcess.StartInfo.FileName;
+                string message = "Unable to find UtilityConsole tool: " + (utilProcess != null ? utilProcess.StartInfo.FileName : String.Empty);
                 MessageBox.Show(message, "UtilityConsole not found", MessageBoxButton.OK);
                 Console.WriteLine(message);
                 retValue = false;

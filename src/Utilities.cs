@@ -36,15 +36,16 @@ namespace Interrogator
                 {
 
                     // Machine variables are checked first; user variables are used only when the
-                    // machine value is empty or the lookup throws.
+                    // machine value is missing or empty, or the lookup throws. A name defined in
+                    // neither is left as it is.
                     string env_var = System.Environment.GetEnvironmentVariable(trimmed_env_var, EnvironmentVariableTarget.Machine);
                     //If we didn't find it, check the user specific environment variables
-                    if (env_var.Length == 0)
+                    if (String.IsNullOrEmpty(env_var))
                     {
                         string user_env_var = System.Environment.GetEnvironmentVariable(trimmed_env_var, EnvironmentVariableTarget.User);
                         // Replace changes every copy of the same token in the string, not only the
                         // first.
-                        return name.Replace(raw_env_var, user_env_var);
+                        return name.Replace(raw_env_var, user_env_var ?? raw_env_var);
                     }
                     else
                     {
@@ -60,7 +61,7 @@ namespace Interrogator
                         string env_var = System.Environment.GetEnvironmentVariable(trimmed_env_var, EnvironmentVariableTarget.User);
                         // If this lookup also fails, the outer catch swallows it and the input
                         // comes back unchanged.
-                        return name.Replace(raw_env_var, env_var);
+                        return name.Replace(raw_env_var, env_var ?? raw_env_var);
                     }
                     catch (Exception)
                     { 
@@ -119,7 +120,7 @@ namespace Interrogator
         public static int GetPercentageValue(String xmlOutput)
         {
             // Reads the digits between "Percentage='" and the next quote; for "Percentage='45'" it
-            // returns 45, and 0 when the tag is absent.
+            // returns 45, and 0 when the tag or its closing quote is absent.
             int percentageValue, start, end;
             String partialString = "";
             start = xmlOutput.IndexOf("Percentage='");
@@ -130,7 +131,7 @@ namespace Interrogator
                 end = partialString.IndexOf("'");
                 // Convert.ToInt16 throws if the text is not a number or falls outside the Int16
                 // range.
-                percentageValue = Convert.ToInt16(partialString.Substring(0, end));
+                percentageValue = end < 0 ? 0 : Convert.ToInt16(partialString.Substring(0, end));
             }
             else
             {
