@@ -25,6 +25,7 @@ namespace Interrogator
             myProcess.StartInfo = new ProcessStartInfo(Path.Combine(toolsDirPath, "TargetManager.exe"));
             myProcess.StartInfo.WorkingDirectory = toolsDirPath;
             myProcess.Start();
+            myProcess.Dispose();
         }
         
         private void RetryInterrogation_Clicked(object sender, RoutedEventArgs e)

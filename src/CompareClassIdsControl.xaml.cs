@@ -708,11 +708,12 @@ namespace Interrogator
                 {
                     using (StreamWriter writer = new StreamWriter(file,Encoding.UTF8))
                     {
-                        // Every header is written followed by a comma, including the last one.
-                        // Headers of comparison columns are written through ToString.
+                        // Every header is written followed by a comma, including the last one. A
+                        // comparison column with a Remove button writes the name it was added with.
                         foreach (DataGridColumn column in _comparisonDataGrid.Columns)
                         {
-                            writer.Write("{0},", column.Header);
+                            StackPanel panel = column.Header as StackPanel;
+                            writer.Write("{0},", panel != null ? panel.DataContext : column.Header);
                         }
                         writer.WriteLine();
                         // Rows come from the source collection in list order. Only rows passing
@@ -931,8 +932,14 @@ namespace Interrogator
                     }
                 }
             }
-            else if (i == CompareToItem.Target)
+            // A target comparison is not started while another run is busy.
+            else if (i == CompareToItem.Target && !worker.IsBusy)
             {
+                // The window of an earlier run is closed before a new one takes its place.
+                if (_progressWindow != null)
+                {
+                    _progressWindow.Close();
+                }
                 _progressWindow = new IndeterminateProgressWindow(String.Format("Interrogating {0}...", s));
                 _progressWindow.Owner = UIHelper.FindVisualElementParent<Window>(this);
                 _progressWindow.Show();
@@ -1057,9 +1064,9 @@ namespace Interrogator
             {
                 foreach (PlatformClassId item in _platformClassIdList)
                 {
-                    // This is a substring match on the full key, so every key containing the
-                    // ClassId text writes to that row, and the last matching key wins.
-                    if (classId.Contains(item.ClassId))
+                    // Only the row's appletqi key, the one behind the selected target's Enabled
+                    // column, gives the value.
+                    if (classId == "/InterrogatorNew/appletqi/" + item.ClassId)
                     {
                         string value = interrogatedClassIdData[classId];
                         switch (value)
@@ -1124,6 +1131,16 @@ namespace Interrogator
         /// </summary>
         public void InterrogatePlatform_Clicked(object sender, RoutedEventArgs e)
         {
+            // While a run is busy, its own window stays and this click does nothing.
+            if (worker.IsBusy)
+            {
+                return;
+            }
+            // The window of an earlier run is closed before a new one takes its place.
+            if (_progressWindow != null)
+            {
+                _progressWindow.Close();
+            }
             _progressWindow = new IndeterminateProgressWindow(String.Format("Interrogating {0} for class-ids...", _selectedTarget.Name));
             _progressWindow.Owner = UIHelper.FindVisualElementParent<Window>(this);
             _progressWindow.Show();
@@ -1132,7 +1149,6 @@ namespace Interrogator
             _actionsStackPanel.IsEnabled = false;
             MainWindow window = ((MainWindow)(UIHelper.FindVisualElementParent<Window>(this)));
             window.IsEnabled = false;
-            // RunWorkerAsync is called without checking IsBusy.
             worker.RunWorkerAsync(_selectedTarget);
         }
 
@@ -1157,6 +1173,8 @@ namespace Interrogator
             // or failed.
             MainWindow window = ((MainWindow)(UIHelper.FindVisualElementParent<Window>(this)));
             window.IsEnabled = true;
+            // The run cleared differences-only on the worker thread; the menu's check mark follows.
+            window._showDiffsOnlyMenuItem.IsChecked = _differencesOnly;
            
             try
             {
@@ -1165,10 +1183,11 @@ namespace Interrogator
                 // Data has already has been loaded in the target.
                 if (dataTarget != null)
                 {
-                    // In advanced mode every column past the six base ones is removed, and the
-                    // advanced column goes in as the seventh. LoadData counts that column among
-                    // the columns it keeps.
-                    if (_advanceInterrogation)
+                    // In advanced mode, when the selected target is reloaded, every column past the
+                    // six base ones is removed, and the advanced column goes in as the seventh.
+                    // LoadData counts that column among the columns it keeps. A comparison with
+                    // another target keeps the columns whose values the rows still hold.
+                    if (_advanceInterrogation && dataTarget.Name == _selectedTarget.Name && dataTarget.UniqueId == _selectedTarget.UniqueId)
                     {
                         if (_progressWindow != null)
                         {
@@ -1211,8 +1230,13 @@ namespace Interrogator
             }
             catch (Exception ex)
             {
-                // After any exception the grid is rebuilt from whatever data the selected target
-                // holds.
+                // After any exception the actions come back, the error is shown, and the grid is
+                // rebuilt from whatever data the selected target holds.
+                _actionsStackPanel.IsEnabled = true;
+                new MessageBoxWindow("Interrogator", (ex.InnerException ?? ex).Message, MessageBoxButton.OK)
+                {
+                    Owner = window
+                }.ShowDialog();
                 LoadData(_selectedTarget.InterrogationData);
                 Console.WriteLine(ex.Message);
             }
@@ -1378,6 +1402,7 @@ namespace Interrogator
                     proc.StartInfo = new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(brewInstallPath,"TargetManager.exe"));
                     proc.StartInfo.WorkingDirectory = brewInstallPath;
                     proc.Start();
+                    proc.Dispose();
                 }
             }
             else if (output.Contains("Applet failed to start") == true)
@@ -1457,6 +1482,7 @@ namespace Interrogator
                     proc.StartInfo = new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(brewInstallPath, "TargetManager.exe"));
                     proc.StartInfo.WorkingDirectory = brewInstallPath;
                     proc.Start();
+                    proc.Dispose();
                 }
 
             }

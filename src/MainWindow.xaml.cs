@@ -40,9 +40,9 @@ namespace Interrogator
         /// </summary>
         private void mainWindowWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // If DoWork threw, e.Result rethrows. If the result is null or not a bool, the cast
-            // throws. In both cases resultBool stays false, and the failure is reported through
-            // AnalyseOutput instead.
+            // If DoWork threw, e.Result rethrows and its error is shown. If the result is null or
+            // not a bool, the cast throws. In both cases resultBool stays false, and the output is
+            // then read through AnalyseOutput.
             object result = new object();
             bool resultBool = false;
             try
@@ -52,7 +52,12 @@ namespace Interrogator
             }
             catch (System.Exception)
             {
-                //do nothing
+                // A worker that threw reports its own error, not the output of an earlier run.
+                if (e.Error != null)
+                {
+                    this.output = string.Empty;
+                    System.Windows.MessageBox.Show(e.Error.Message, "Interrogation Failed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                }
             }
 
             // The work area is disabled during interrogation, so the user cannot change the
@@ -132,7 +137,7 @@ namespace Interrogator
                 // Fallback when the DLL is not on the search path: the bin folder under the
                 // BREWMP_TOOLSET machine environment variable.
                 string calPath = System.Environment.GetEnvironmentVariable("BREWMP_TOOLSET", System.EnvironmentVariableTarget.Machine);
-                calPath = System.IO.Path.Combine(calPath, @"bin\ConnectAL.dll");
+                calPath = System.IO.Path.Combine(calPath ?? string.Empty, @"bin\ConnectAL.dll");
                 calHandle = Kernel32.LoadLibrary(calPath);
                 if (System.IntPtr.Zero == calHandle)
                 {
@@ -165,7 +170,9 @@ namespace Interrogator
             }
 
             //register for target status update
-            ConnectAL.Interop.CalFunctions.RegisterTargetStatusCallback(new ConnectAL.Interop.CalFunctions.ConnectAL_TargetStatusCallback(TargetStatusUpdatedCallback), ref this._targetStatusListenerHandle);
+            // The delegate is kept in a field, so it lives as long as the native side may call it.
+            this._targetStatusCallback = new ConnectAL.Interop.CalFunctions.ConnectAL_TargetStatusCallback(TargetStatusUpdatedCallback);
+            ConnectAL.Interop.CalFunctions.RegisterTargetStatusCallback(this._targetStatusCallback, ref this._targetStatusListenerHandle);
 
             // Load the previously saved target information
             SimTargetManagement.Core.SimTargetManager.LoadSettings();
@@ -310,8 +317,9 @@ namespace Interrogator
                     // can change between the two calls.
                     if (length == 0)
                     {
-                        // This early return skips the flag reset at the end of the method, so the
-                        // flag has to be cleared here.
+                        // This early return skips the flag reset and the buffer release at the end
+                        // of the method, so both are done here.
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                         this.m_bInTick = false;
                         return;
                     }
@@ -357,7 +365,8 @@ namespace Interrogator
                                     // always finds its terminating null.
                                     targetLocalIdBuff = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)(size + 1));
                                     rc = ConnectAL.Interop.CalFunctions.GetTargetUniqueIdentifier(targetHandle, targetLocalIdBuff, ref size);
-                                    if (rc == 0)
+                                    // A target whose name could not be read is left out.
+                                    if (rc == 0 && targetName != null)
                                     {
                                         string localId = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(targetLocalIdBuff);
                                         // Targets are keyed by name. A known name keeps its
@@ -379,11 +388,11 @@ namespace Interrogator
                                 }
                             }
                         }
-                        // The handle buffer is freed only when the second enumeration succeeds.
                         System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                     }
                     else
                     {
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                         System.Windows.MessageBox.Show("Target list could not be retrieved.", "Target Enumeration Failed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     }
                 }
@@ -489,6 +498,7 @@ namespace Interrogator
                         else
                         {
                             System.Windows.MessageBox.Show("Target unique Identifier length could not be retrived.", "RC Target Enumeration Failed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                             return targetName;
                         }
 
@@ -500,6 +510,8 @@ namespace Interrogator
                         else
                         {
                             System.Windows.MessageBox.Show("Target unique Identifier could not be retrieved.", "RC Target Enumeration Failed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(targetLocalIdPointer);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                             return targetName;
                         }
                         System.Runtime.InteropServices.Marshal.FreeHGlobal(targetLocalIdPointer);
@@ -538,6 +550,7 @@ namespace Interrogator
                 }
                 else
                 {
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(handles);
                     System.Windows.MessageBox.Show("Target list handles could not be retrieved.", "RC Target Enumeration Failed", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 }
             }
@@ -600,11 +613,12 @@ namespace Interrogator
                     this._isInterrogating = true;
                     Target target = this._targets[selectedTarget];
                     // A target that is not DES enabled makes AnalyseOutput show a dialog and close
-                    // the main window.
+                    // the main window, and no interrogation starts.
                     if (!Target.isDesEnabled(target, this))
                     {
                         this.output = "enablement";
                         this.AnalyseOutput(this.output);
+                        return;
                     }
                     this.mainWindowWorker.RunWorkerAsync(target);
                 }
@@ -984,6 +998,7 @@ namespace Interrogator
         }
 
         public uint _targetStatusListenerHandle;
+        private ConnectAL.Interop.CalFunctions.ConnectAL_TargetStatusCallback _targetStatusCallback;
 
         /// <summary>
         /// Call back to target connection status.

@@ -66,10 +66,10 @@ namespace Interrogator
                 }
 
                 // at transition between logical and visual parenting --  i.e -- first call  using a textblock  to a border 
-                if (dependencyObject == null)
+                // Only a Visual or Visual3D has a visual parent; for any other object the walk
+                // ends here with null.
+                if (dependencyObject == null && (child is Visual || child is System.Windows.Media.Media3D.Visual3D))
                 {
-                    // VisualTreeHelper.GetParent throws for objects that are not Visual or
-                    // Visual3D.
                     dependencyObject = VisualTreeHelper.GetParent(child);
                 }
 
