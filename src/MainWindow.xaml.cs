@@ -132,7 +132,7 @@ namespace Interrogator
         private void LoadConnectAL()
         {
             System.IntPtr calHandle = Kernel32.LoadLibrary("ConnectAL.dll");
-            if ((System.IntPtr.Zero == calHandle) && (System.IntPtr.Zero == calHandle))
+            if (System.IntPtr.Zero == calHandle)
             {
                 // Fallback when the DLL is not on the search path: the bin folder under the
                 // BREWMP_TOOLSET machine environment variable.
@@ -330,8 +330,8 @@ namespace Interrogator
                             // Each slot is addressed as base + i * pointer size, and its first 32
                             // bits are read as the handle. For example, slot 2 in a 32-bit process
                             // starts at base + 8.
-                            System.IntPtr handlesPoiner = new System.IntPtr(handles.ToInt32() + i * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
-                            uint targetHandle = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(handlesPoiner);
+                            System.IntPtr handlePointer = new System.IntPtr(handles.ToInt32() + i * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
+                            uint targetHandle = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(handlePointer);
 
                             if (targetHandle != 0) // because we could have gotten 128 null handles for 128 disconnected targets
                             {
@@ -485,8 +485,8 @@ namespace Interrogator
                 {
                     for (int i = 0; i < (int)length; ++i)
                     {
-                        System.IntPtr handlesPoiner = new System.IntPtr(handles.ToInt32() + i * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
-                        uint targetHandle = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(handlesPoiner);
+                        System.IntPtr handlePointer = new System.IntPtr(handles.ToInt32() + i * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
+                        uint targetHandle = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(handlePointer);
 
                         uint size = 0;
 
