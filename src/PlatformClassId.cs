@@ -59,7 +59,7 @@ namespace Interrogator
                 
                 // Each entry is compared with the one before it, so the first adjacent difference
                 // ends the loop.
-                firstItem = string.Copy(str);
+                firstItem = str;
             }
 
             return retVal;
