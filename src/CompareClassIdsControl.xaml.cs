@@ -398,32 +398,32 @@ namespace Interrogator
                         // A key that ends right after the prefix yields no row.
                         if(id.Length!=0)
                         {
-                            string temp = key.Substring(appletQI.Length).ToLower();
+                            string lowerCaseId = key.Substring(appletQI.Length).ToLower();
                         StringBuilder value = new StringBuilder(id);
                         // Only the second character is forced to lower case, with the rest upper
-                        // case. For example, suffix "0x01a2" gives id "0X01A2" and value_1
-                        // "0x01A2", and temp gives "0x01a2". The database is tried with the mixed
+                        // case. For example, suffix "0x01a2" gives id "0X01A2", mixedCaseId
+                        // "0x01A2" and lowerCaseId "0x01a2". The database is tried with the mixed
                         // form first, then the all-lower form.
                         value[1] = 'x';
-                        string value_1 = value.ToString();
+                        string mixedCaseId = value.ToString();
                        
-                        serviceValue = "/InterrogatorNew/ServiceCI/" + value_1;
-                        appletCI = "/InterrogatorNew/appletci/" + value_1;
-                        appletValue = "/InterrogatorNew/modules/" + value_1;
+                        serviceValue = "/InterrogatorNew/ServiceCI/" + mixedCaseId;
+                        appletCI = "/InterrogatorNew/appletci/" + mixedCaseId;
+                        appletValue = "/InterrogatorNew/modules/" + mixedCaseId;
 
-                        enablementValue = "/InterrogatorNew/appletqi/" + value_1;
+                        enablementValue = "/InterrogatorNew/appletqi/" + mixedCaseId;
                        
                         ClassId classIdFromLatestClassIdBase = new ClassId("", "", "", "", "");
                         try
                         {
-                            if (_classIdDataBase.ClassIdDictionary.ContainsKey(value_1))
+                            if (_classIdDataBase.ClassIdDictionary.ContainsKey(mixedCaseId))
                             {
-                                classIdFromLatestClassIdBase = _classIdDataBase.ClassIdDictionary[value_1];
+                                classIdFromLatestClassIdBase = _classIdDataBase.ClassIdDictionary[mixedCaseId];
                                 
                             }
-                            else if (_classIdDataBase.ClassIdDictionary.ContainsKey(temp))
+                            else if (_classIdDataBase.ClassIdDictionary.ContainsKey(lowerCaseId))
                             {
-                                classIdFromLatestClassIdBase = _classIdDataBase.ClassIdDictionary[temp];
+                                classIdFromLatestClassIdBase = _classIdDataBase.ClassIdDictionary[lowerCaseId];
                             }
                             else
                             {
@@ -794,9 +794,8 @@ namespace Interrogator
                 if (name.Contains("StackPanel"))
                 {        
                     StackPanel panel = (StackPanel)tItem.Header;
-                    Object data = panel.DataContext;
-                    string name1 = (string)data;
-                    if (name1 == headerName)
+                    string columnName = (string)panel.DataContext;
+                    if (columnName == headerName)
                     {
                         Binding b = (Binding)tItem.Binding;
                         String path = b.Path.Path.ToString();

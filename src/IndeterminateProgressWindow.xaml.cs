@@ -65,7 +65,7 @@ namespace Interrogator
             _messageTextBlock.Text = _message;
         }
 
-        void DeleteTarget()
+        void CloseInBackground()
         {
             #region Classic Delegate
 

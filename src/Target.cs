@@ -335,9 +335,9 @@ namespace Interrogator
                         foreach (string classIdValue in inputClassIdDataBase.ClassIdDictionary.Keys)
                         {
                             ClassId classId = inputClassIdDataBase.ClassIdDictionary[classIdValue];
-                            string output1 = string.Format("{0} = -1\r\n", classId.Id);
+                            string classLine = string.Format("{0} = -1\r\n", classId.Id);
 
-                            classesStreamFile.Write(output1);
+                            classesStreamFile.Write(classLine);
                             numberOfClasses++;
                         }
                         classesStreamFile.Close();
@@ -364,10 +364,10 @@ namespace Interrogator
                     return false;
                 }
 
-                bool h_rv = StartInterrogatorConsole(advanceInterrogation, createdClassesIniPath);
+                bool consoleSucceeded = StartInterrogatorConsole(advanceInterrogation, createdClassesIniPath);
                 // On success the updated list replaces the one on the device, so it is there for
                 // the next run.
-                if (h_rv)
+                if (consoleSucceeded)
                 {
                     ConnectAL.Interop.CalFunctions.DeleteFile(
                         TargetHandle,
